@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using System.Windows.Resources;
 using SuperShootEmUp.Components;
 using System.Xml;
 using System.Windows.Media.Effects;

@@ -45,7 +45,7 @@ namespace SuperShootEmUp.Components
     }
 
     /// <summary>
-    /// Returns the occupied cells (Type not None) around x,y, including x,y itself.
+    /// Returns the occupied cells (Type not Empty) around x,y, including x,y itself.
     /// </summary>
     public List<CellContent> GetAdjacentCells(int x, int y, int radius)
     {
@@ -59,47 +59,47 @@ namespace SuperShootEmUp.Components
       // radius, with bounds checks.
       if (x >= 1 && x < (Width - 1) && y >= 1 && y < (Height - 1))
       {
-        if (Grid[x - 1, y - 1].Type != GridElement.None)
+        if (Grid[x - 1, y - 1].Type != GridElement.Empty)
         {
           result.Add(Grid[x - 1, y - 1]);
         }
 
-        if (Grid[x, y - 1].Type != GridElement.None)
+        if (Grid[x, y - 1].Type != GridElement.Empty)
         {
           result.Add(Grid[x, y - 1]);
         }
 
-        if (Grid[x + 1, y - 1].Type != GridElement.None)
+        if (Grid[x + 1, y - 1].Type != GridElement.Empty)
         {
           result.Add(Grid[x + 1, y - 1]);
         }
     
-        if (Grid[x - 1, y].Type != GridElement.None)
+        if (Grid[x - 1, y].Type != GridElement.Empty)
         {
           result.Add(Grid[x - 1, y]);
         }
     
-        if (Grid[x, y].Type != GridElement.None)
+        if (Grid[x, y].Type != GridElement.Empty)
         {
           result.Add(Grid[x,y]);
         }
     
-        if (Grid[x + 1, y].Type != GridElement.None)
+        if (Grid[x + 1, y].Type != GridElement.Empty)
         {
           result.Add(Grid[x + 1, y]);
         }
 
-        if (Grid[x - 1, y + 1].Type != GridElement.None)
+        if (Grid[x - 1, y + 1].Type != GridElement.Empty)
         {
           result.Add(Grid[x - 1, y + 1]);
         }
 
-        if (Grid[x, y + 1].Type != GridElement.None)
+        if (Grid[x, y + 1].Type != GridElement.Empty)
         {
           result.Add(Grid[x, y + 1]);
         }
 
-        if (Grid[x + 1, y + 1].Type != GridElement.None)
+        if (Grid[x + 1, y + 1].Type != GridElement.Empty)
         {
           result.Add(Grid[x + 1, y + 1]);
         }
@@ -114,7 +114,7 @@ namespace SuperShootEmUp.Components
         {
           for (int j = startX; j <= endX; j++)
           {
-            if (j >= 0 && j < this._width && i >= 0 && i < this._height && Grid[j,i].Type != GridElement.None)
+            if (j >= 0 && j < this._width && i >= 0 && i < this._height && Grid[j,i].Type != GridElement.Empty)
             {
                result.Add(Grid[j,i]);
             }
@@ -500,11 +500,11 @@ namespace SuperShootEmUp.Components
           varY = -varY;
         }
 
-        // The cell must lie at least 4 cells from home on one axis, and must be empty (Type None).
+        // The cell must lie at least 4 cells from home on one axis, and must be empty (Type Empty).
         if (varX >= 4 || varY >= 4)
         {
           // Off-grid positions come back as Object cells, so they are rejected here.
-          if (Get(posX, posY).Type == GridElement.None)
+          if (Get(posX, posY).Type == GridElement.Empty)
           {
             resultX = posX;
             resultY = posY;
