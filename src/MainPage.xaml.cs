@@ -71,6 +71,8 @@ namespace SuperShootEmUp
 			ElementSFXOption.IsChecked = StorageHandler.Get(StorageHandler.SfxEnabledName) as bool?;
 			if (ElementMusicOption.IsChecked == null) ElementMusicOption.IsChecked = true;
 			if (ElementSFXOption.IsChecked == null) ElementSFXOption.IsChecked = true;
+			Common.IsMusicEnabled = ElementMusicOption.IsChecked.GetValueOrDefault();
+			Common.IsSfxEnabled = ElementSFXOption.IsChecked.GetValueOrDefault();
 			Common.IsFirstPlay = StorageHandler.Get(StorageHandler.FirstPlay) == null;
 			StorageHandler.Set(StorageHandler.FirstPlay, false);
 			if (StorageHandler.Get(StorageHandler.InstanceIDName) == null) StorageHandler.Set(StorageHandler.InstanceIDName, Guid.NewGuid().ToString());

@@ -65,6 +65,7 @@ namespace SuperShootEmUp.Components
             _health.Value = 1;
             System.Windows.Controls.Canvas.SetTop(_health, -8);
             Children.Add(_health);
+            MouseLeftButtonDown += new MouseButtonEventHandler(OnMouseLeftButtonDown);
         }
 
         public override void Reset()

@@ -14,6 +14,17 @@ namespace SuperShootEmUp.Components
     private Border _overlay;
     private double _value;
     private Rect _rect;
+
+    public HealthBar()
+    {
+      // As wide as a tank and 4 high; _health is the part clipped to Value, _overlay its frame.
+      Width = 30;
+      Height = 4;
+      _health = new Canvas() { Width = Width, Height = Height, Background = new SolidColorBrush(Colors.Green) };
+      _overlay = new Border() { Width = Width, Height = Height, BorderBrush = new SolidColorBrush(Colors.Black), BorderThickness = new Thickness(1) };
+      Children.Add(_health);
+      Children.Add(_overlay);
+    }
  
     public double Value
     {
