@@ -1058,8 +1058,8 @@ namespace SuperShootEmUp.Components
       y = -1;
 
       // Up to five random cells in a 6 by 6 window, from -3 to +2 around the tank, are tried. If
-      // none is Empty, the last tried cell is returned anyway and is dropped on only when both
-      // coordinates are non-negative.
+      // none is Empty, the last tried cell is returned anyway, or -1 when it lies off the grid,
+      // and is dropped on only when both coordinates are non-negative.
       for (i = 0; i < 5; i++)
       {
         x = player.GridX - 3 + Common.Random.Next(6);
@@ -1070,6 +1070,8 @@ namespace SuperShootEmUp.Components
         if (_pathFindingMap.Get(x, y).Type == GridElement.Empty)
           break;
       }
+      if (x >= _pathFindingMap.Width || y >= _pathFindingMap.Height)
+        x = y = -1;
     } 
 
     #endregion

@@ -67,8 +67,11 @@ namespace SuperShootEmUp.Tests
 			page.Execute("click optionsDialog");
 			page.Exit();
 
+			// A new process starts with music on; the stored choice must win.
+			Common.IsMusicEnabled = !music;
 			Game.Start(null);
 			Assert.Equal(music, Game.Find<CheckBox>("ElementMusicOption").IsChecked);
+			Assert.Equal(music, Common.IsMusicEnabled);
 		}
 
 		[Fact]
