@@ -49,9 +49,10 @@ namespace System.Windows.Media.Animation
 		public static readonly DependencyProperty TargetPropertyProperty = DependencyProperty.RegisterAttached("TargetProperty", typeof(PropertyPath), typeof(Storyboard), null);
 		static readonly DependencyProperty TargetProperty = DependencyProperty.RegisterAttached("Target", typeof(DependencyObject), typeof(Storyboard), null);
 		static readonly List<Storyboard> Running = new List<Storyboard>();
-		static readonly TimeSpan FrameTime = TimeSpan.FromTicks(TimeSpan.TicksPerSecond / 60);
-
-		TimeSpan _elapsed;
+		/// <summary>
+		/// Frames run since Begin; 60 make a second.
+		/// </summary>
+		int _frames;
 
 		public Storyboard() { Children = new TimelineCollection(); }
 
@@ -92,7 +93,7 @@ namespace System.Windows.Media.Animation
 				}
 				animation.Start = animation.From ?? (double)animation.Target.GetValue(animation.Property);
 			}
-			_elapsed = TimeSpan.Zero;
+			_frames = 0;
 			if (!Running.Contains(this))
 			{
 				Running.Add(this);
@@ -122,24 +123,23 @@ namespace System.Windows.Media.Animation
 
 		bool Advance()
 		{
-			_elapsed += FrameTime;
-			TimeSpan end = TimeSpan.Zero;
+			_frames++;
+			double elapsed = _frames / 60.0;
+			double end = 0;
 			foreach (DoubleAnimation animation in Children.OfType<DoubleAnimation>())
 			{
-				TimeSpan begin = BeginTime.GetValueOrDefault() + animation.BeginTime.GetValueOrDefault();
-				if (begin + animation.Length > end)
-				{
-					end = begin + animation.Length;
-				}
-				if (_elapsed < begin)
+				double begin = (BeginTime.GetValueOrDefault() + animation.BeginTime.GetValueOrDefault()).TotalSeconds;
+				double length = animation.Length.TotalSeconds;
+				end = Math.Max(end, begin + length);
+				if (elapsed < begin)
 				{
 					continue;
 				}
-				double progress = animation.Length > TimeSpan.Zero ? Math.Min(1, (_elapsed - begin).TotalSeconds / animation.Length.TotalSeconds) : 1;
+				double progress = length > 0 ? Math.Min(1, (elapsed - begin) / length) : 1;
 				double to = animation.To ?? animation.Start;
 				animation.Target.SetValue(animation.Property, animation.Start + (to - animation.Start) * progress);
 			}
-			return _elapsed >= end;
+			return elapsed >= end - 1e-9;
 		}
 	}
 }
