@@ -73,6 +73,15 @@ namespace SuperShootEmUp.Tests
 		}
 
 		/// <summary>
+		/// A named layer of the level's user control (Objects, Tracks, ...), as Level reads it.
+		/// </summary>
+		public static T Layer<T>(Level level, string name)
+		{
+			UIElement levelControl = level.Children[0];
+			return (T)levelControl.GetType().GetProperty(name).GetValue(levelControl);
+		}
+
+		/// <summary>
 		/// Starts a game as the named user, past the banner, with the level running.
 		/// </summary>
 		public static Page StartLevel()

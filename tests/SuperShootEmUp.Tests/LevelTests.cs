@@ -18,7 +18,7 @@ namespace SuperShootEmUp.Tests
 	{
 		static Canvas Objects(Level level)
 		{
-			return (Canvas)level.Children.OfType<UserControl>().Single().GetType().GetProperty("Objects").GetValue(level.Children[0]);
+			return Game.Layer<Canvas>(level, "Objects");
 		}
 
 		static IEnumerable<CpuPlayer> Cpus(Level level)
@@ -189,7 +189,7 @@ namespace SuperShootEmUp.Tests
 		public void TracksFadeAfter25FramesAndVanishAfter50()
 		{
 			Page page = Game.StartLevel();
-			var tracks = (InkPresenter)Game.Level.Children[0].GetType().GetProperty("Tracks").GetValue(Game.Level.Children[0]);
+			var tracks = Game.Layer<InkPresenter>(Game.Level, "Tracks");
 			int before = tracks.Strokes.Count;
 			page.Execute("down Up");
 			page.Execute("wait 1");

@@ -202,7 +202,7 @@ namespace SuperShootEmUp.Tests
 		{
 			Game.StartLevel();
 			Level level = Game.Level;
-			var objects = (Panel)level.LocalPlayer.Parent;
+			var objects = Game.Layer<Canvas>(level, "Objects");
 			CpuPlayer cpu = objects.Children.OfType<CpuPlayer>().Single();
 			cpu.SetDifficulty(1);
 			cpu.GridX = 16;
