@@ -46,10 +46,13 @@ namespace SuperShootEmUp {
 		/// </summary>
 		/// <param name="scores">highscores</param>
 		public void Build(List<Highscore> scores) {
-			// Rebuilding clears the cells and animations, but row and column definitions stay and
-			// are added again.
+			// Rebuilding clears the cells, their row and column definitions and the animations.
 			Header.Children.Clear();
+			Header.RowDefinitions.Clear();
+			Header.ColumnDefinitions.Clear();
 			Items.Children.Clear();
+			Items.RowDefinitions.Clear();
+			Items.ColumnDefinitions.Clear();
 			_storyboards.Clear();
 			// Resetting the cell count restarts the staggered fade-in from zero delay.
 			_currentCell = 0;

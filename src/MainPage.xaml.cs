@@ -576,7 +576,7 @@ namespace SuperShootEmUp
 		private void ElementMusicOption_Click(object sender, RoutedEventArgs e)
 		{
 			Common.IsMusicEnabled = ElementMusicOption.IsChecked.GetValueOrDefault();
-			Common.PlayMusic(ElementGameMusic);
+			Common.PlayMusic(Front.Visibility == Visibility.Visible ? ElementFrontMusic : ElementGameMusic);
 			StorageHandler.Set(StorageHandler.MusicEnabledName, Common.IsMusicEnabled);
 		}
 

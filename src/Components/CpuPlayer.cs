@@ -359,6 +359,7 @@ namespace SuperShootEmUp.Components {
 			CellRef cell = endCell;
 			if (endCell == null) {
 				ChangeState(CpuState.Tracking);
+				return;
 			}
 
 			// From end cell, add backwards until the starting cell
@@ -379,7 +380,6 @@ namespace SuperShootEmUp.Components {
 
             // Initial move. No point wasting time turning a few times for the first move
             if (firstPath) {
-                // A null endCell leaves _path empty, so _path[0] throws when firstPath is true.
                 x = _path[0].X;
                 y = _path[0].Y;
                 if (_path.Count > 1) {

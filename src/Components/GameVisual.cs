@@ -21,6 +21,7 @@ namespace SuperShootEmUp.Components
 	{
 		protected Canvas _main = new Canvas();
 		private Canvas _sub;
+		private Canvas _reflectionSub;
 		private Image _reflection;
 		private Image _shadow;
 
@@ -131,7 +132,7 @@ namespace SuperShootEmUp.Components
 		}
 		public bool IsShadowEnabled()
 		{
-			return (_shadow != null && _main.Children.Contains(_shadow));
+			return (_shadow != null && _sub.Children.Contains(_shadow));
 		}
 		public void SetShadowEnabledState(bool state, double offset)
 		{
@@ -181,7 +182,7 @@ namespace SuperShootEmUp.Components
 
 		public bool IsReflectionEnabled()
 		{
-			return (_reflection != null && _main.Children.Contains(_reflection));
+			return (_reflection != null && _reflectionSub.Children.Contains(_reflection));
 		}
 
 		public void SetReflectionEnabledState(bool state, double offset, bool mirrorY)
@@ -198,10 +199,10 @@ namespace SuperShootEmUp.Components
 						Stretch = Stretch.None,
 						Opacity = 0.1,
 					};
-					_sub = new Canvas();
-					_sub.Children.Insert(0, _reflection);
-					_sub.Width = Width;
-					_sub.Height = Height;
+					_reflectionSub = new Canvas();
+					_reflectionSub.Children.Insert(0, _reflection);
+					_reflectionSub.Width = Width;
+					_reflectionSub.Height = Height;
 					TransformGroup t = new TransformGroup();
 					TranslateTransform l = new TranslateTransform()
 					{
@@ -212,17 +213,17 @@ namespace SuperShootEmUp.Components
 					t.Children.Add(RotationTransform);
 					t.Children.Add(s2);
 					t.Children.Add(l);
-					_sub.RenderTransform = t;
-					this.Children.Insert(0, _sub);
+					_reflectionSub.RenderTransform = t;
+					this.Children.Insert(0, _reflectionSub);
 				}
 			}
 			else
 			{
 				if (_reflection != null)
 				{
-					_sub.Children.Remove(_reflection);
-					this.Children.Remove(_sub);
-					_sub = null;
+					_reflectionSub.Children.Remove(_reflection);
+					this.Children.Remove(_reflectionSub);
+					_reflectionSub = null;
 					_reflection = null;
 				}
 			}
@@ -375,15 +376,13 @@ namespace SuperShootEmUp.Components
 		/// </summary>
 		public int HitTest(Point pos, Size size, int startPointIndex, int length)
 		{
-			// The result is not stored, so this uses _transformedPoints from the last
-			// UpdateTransformedPoints call.
-			GetTransformedCollisionPoints(startPointIndex, length);
+			List<Point> points = GetTransformedCollisionPoints(startPointIndex, length);
 			int result = -1;
 			int count = 0;
 			int col = 0;
 			for (int i = startPointIndex; i < startPointIndex + length; i++)
 			{
-				Point p = _transformedPoints[i];
+				Point p = points[i - startPointIndex];
 				if (p.X + x >= pos.X && p.X + x < pos.X + size.Width &&
 					p.Y + y >= pos.Y && p.Y + y < pos.Y + size.Height)
 				{
@@ -483,6 +482,12 @@ namespace SuperShootEmUp.Components
 				_sub.Width = b1.PixelWidth;
 				_sub.Height = b1.PixelHeight;
 				_sub.RenderTransformOrigin = new Point(0.5, 0.5);
+			}
+			if (_reflectionSub != null)
+			{
+				_reflectionSub.Width = b1.PixelWidth;
+				_reflectionSub.Height = b1.PixelHeight;
+				_reflectionSub.RenderTransformOrigin = new Point(0.5, 0.5);
 			}
 			_main.RenderTransformOrigin = new Point(0.5, 0.5);
 			OnSizeChanged();

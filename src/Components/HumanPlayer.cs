@@ -121,8 +121,8 @@ namespace SuperShootEmUp.Components
 			}
 
 			// On the first path the player jumps to the start cell and faces the next one; a
-			// one-cell path keeps its current rotation.
-			if (firstPath)
+			// one-cell path keeps its current rotation, and no path leaves the player in place.
+			if (firstPath && _path.Count > 0)
 			{
 				x = _path[0].X;
 				y = _path[0].Y;

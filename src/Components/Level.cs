@@ -135,7 +135,7 @@ namespace SuperShootEmUp.Components
       // This resolver goes into settings, but Create is called without settings, so the resolver
       // plays no part in reading the file.
       settings.XmlResolver = new XmlXapResolver();
-      XmlReader reader = XmlReader.Create(url);
+      using XmlReader reader = XmlReader.Create(url);
       Destructable destructable;
       Powerup powerup;
       Point pt = new Point();
@@ -872,6 +872,8 @@ namespace SuperShootEmUp.Components
       _campsites.Clear();
       if (_localPlayer != null)
       {
+        _localPlayer.MoveStart -= new GameVisualEventHandler(player_MoveStart);
+        _localPlayer.MoveEnd -= new GameVisualEventHandler(player_MoveEnd);
         _localPlayer.CanCharacterMove -= new GameVisualEventHandler(player_CanCharacterMove);
         _localPlayer.WeaponFire -= new GameVisualEventHandler(player_WeaponFire);
         _localPlayer.CharacterDied -= new GameVisualEventHandler(player_CharacterDied);
@@ -1058,8 +1060,7 @@ namespace SuperShootEmUp.Components
       y = -1;
 
       // Up to five random cells in a 6 by 6 window, from -3 to +2 around the tank, are tried. If
-      // none is Empty, the last tried cell is returned anyway, or -1 when it lies off the grid,
-      // and is dropped on only when both coordinates are non-negative.
+      // none is Empty, -1 is returned, and nothing is dropped.
       for (i = 0; i < 5; i++)
       {
         x = player.GridX - 3 + Common.Random.Next(6);
@@ -1070,7 +1071,7 @@ namespace SuperShootEmUp.Components
         if (_pathFindingMap.Get(x, y).Type == GridElement.Empty)
           break;
       }
-      if (x >= _pathFindingMap.Width || y >= _pathFindingMap.Height)
+      if (_pathFindingMap.Get(x, y).Type != GridElement.Empty)
         x = y = -1;
     } 
 

@@ -251,8 +251,7 @@ namespace SuperShootEmUp.Components
             double nearPlane, 
             double farPlane)
         {
-            // X is multiplied by aspect here rather than divided by it.
-            double xScale = aspect * (Math.Cos(fov*0.5) / Math.Sin(fov*0.5));
+            double xScale = (Math.Cos(fov*0.5) / Math.Sin(fov*0.5)) / aspect;
             double yScale = 1 * (Math.Cos(fov * 0.5) / Math.Sin(fov * 0.5));
             double zScale = farPlane / (farPlane - nearPlane);
             Matrix3D m = MatrixUtility.CreateIdentity();

@@ -146,9 +146,12 @@ namespace SuperShootEmUp.Components {
 		public override void Reset() {
 			base.Reset();
 			TurningSpeed = 2;
-			// A respawned tank starts without a shield; the shield image itself is not removed
-			// here.
+			// A respawned tank starts without a shield, and a shield still on loses its image.
+			bool shielded = IsShieldEnabled;
 			_shieldTimer = 0;
+			if (shielded) {
+				SetShieldState(false);
+			}
 		}
 
 		/// <summary>

@@ -62,6 +62,15 @@ namespace SuperShootEmUp.Tests
 			Assert.Equal(14, objects.Children.OfType<Collidable>().Count(c => c.GetType() == typeof(Collidable)));
 			// Each barrel has its shadow canvas behind the sprite.
 			Assert.All(objects.Children.OfType<Barrel>(), b => Assert.Equal(2, b.Children.Count));
+			Assert.All(objects.Children.OfType<Barrel>(), b => Assert.True(b.IsShadowEnabled()));
+
+			// A reflection added beside the tank's shadow stays when the shadow goes.
+			HumanPlayer player = level.LocalPlayer;
+			player.SetReflectionEnabledState(true, 6.0, false);
+			Assert.True(player.IsShadowEnabled() && player.IsReflectionEnabled());
+			player.SetShadowEnabledState(false, 0);
+			Assert.False(player.IsShadowEnabled());
+			Assert.True(player.IsReflectionEnabled());
 		}
 
 		[Fact]
@@ -121,6 +130,9 @@ namespace SuperShootEmUp.Tests
 			CpuPlayer cpu = Cpus(Game.Level).Single();
 			page.Execute("wait 200");
 			Assert.NotEqual(new Point(480, 416), new Point(cpu.x, cpu.y));
+			// No path to the target: the tank stays, tracking.
+			cpu.SetPath(null, true);
+			Assert.Equal(CpuState.Tracking, cpu.State);
 
 			var level3 = new Level(new levels.Lv3(), 3, null, default(System.Windows.Media.Color));
 			CpuPlayer[] tanks = Cpus(level3).OrderBy(c => c.Index).ToArray();
@@ -183,6 +195,12 @@ namespace SuperShootEmUp.Tests
 			Highscores table = Game.Find<Canvas>("highscoresTableContainer").Children.OfType<Highscores>().Single();
 			Grid items = (Grid)((ContentControl)table.FindName("scroller")).Content;
 			Assert.Contains(items.Children.OfType<TextBlock>(), t => t.Text == "000777");
+
+			// Building the same table again lays it out afresh.
+			table.Build(new List<Highscore> { new Highscore { Username = "Sam", Score = 5 } });
+			Grid header = (Grid)table.FindName("Header");
+			Assert.Equal(new[] { 1, 3, 1, 3 }, new[] { header.RowDefinitions.Count, header.ColumnDefinitions.Count,
+				items.RowDefinitions.Count, items.ColumnDefinitions.Count });
 		}
 
 		[Fact]

@@ -235,6 +235,8 @@ namespace SuperShootEmUp.Tests
 			Matrix3D both = MatrixUtility.ApplyMatrixToMatrix(MatrixUtility.CreateScale(2, 2, 2), MatrixUtility.CreateRotationZ(Math.PI / 2));
 			Assert.Equal(2, MatrixUtility.ApplyMatrixToVector(new Point3(1, 0, 0), both).Y, 6);
 			Assert.Equal("0,0,1", Point3.CrossProduct(new Point3(1, 0, 0), new Point3(0, 1, 0)).ToString());
+			// A screen twice as wide as high halves the horizontal scale.
+			Assert.Equal(0.5, MatrixUtility.CreateProjection(Math.PI / 2, 2, 1, 100).M11, 6);
 
 			XmlReader reader = XmlReader.Create(new StringReader("<u i=\"7\" n=\"Sam\"/>"));
 			reader.MoveToContent();

@@ -59,11 +59,15 @@ namespace SuperShootEmUp.Tests
 		public void OptionsActAtOnceAndHoldAfterRestart()
 		{
 			Page page = Game.Start(null);
+			page.Execute("wait 1");
 			page.Execute("click optionsButton");
 			Assert.Equal(Visibility.Visible, Game.Find<Dialog>("optionsDialog").Visibility);
 			page.Execute("click ElementMusicOption");
 			bool music = Game.Find<CheckBox>("ElementMusicOption").IsChecked.Value;
 			Assert.Equal(music, Common.IsMusicEnabled);
+			// On the front page the choice starts or stops the front music, not the game's.
+			Assert.Equal(music ? MediaElementState.Playing : MediaElementState.Stopped, Game.Find<MediaElement>("ElementFrontMusic").CurrentState);
+			Assert.Equal(MediaElementState.Stopped, Game.Find<MediaElement>("ElementGameMusic").CurrentState);
 			page.Execute("click optionsDialog");
 			page.Exit();
 
